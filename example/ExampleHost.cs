@@ -27,7 +27,6 @@ namespace VillageFarming.Example
     public class ExampleHost
     {
         private readonly MBSubModuleBase _subModule;
-        private Dictionary<string, object> _saved;
 
         public ExampleHost()
         {
@@ -63,6 +62,9 @@ namespace VillageFarming.Example
         public CharacterObject Footman { get; private set; }
 
         public CampaignGameStarter Starter { get; private set; }
+
+        /// <summary>What the last save wrote, by key.</summary>
+        public Dictionary<string, object> Saved { get; private set; }
 
         /// <summary>Runs one command and returns what it printed: the messages shown, then the current menu.</summary>
         public string Run(string line)
@@ -177,16 +179,16 @@ namespace VillageFarming.Example
                     Set(args[0], args[1]);
                     break;
                 case "save":
-                    _saved = new Dictionary<string, object>();
+                    Saved = new Dictionary<string, object>();
                     foreach (CampaignBehaviorBase behavior in Starter.CampaignBehaviors)
                     {
-                        behavior.SyncData(new DataStore(_saved, false));
+                        behavior.SyncData(new DataStore(Saved, false));
                     }
 
                     Console.WriteLine("Game saved.");
                     break;
-                case "load" when _saved != null:
-                    StartCampaign(_saved);
+                case "load" when Saved != null:
+                    StartCampaign(Saved);
                     Console.WriteLine("Game loaded.");
                     break;
                 case "load":
