@@ -123,10 +123,10 @@ namespace VillageFarming
             AddString(xml, root, "VillageFarming_Msg_Landlord", useEnglish
                 ? "Village {0} cumulative construction prosperity reached {1}: gained {2} new landlord(s)!"
                 : "村庄 {0} 累计建设繁荣度达到 {1}，新增地主 {2} 名！");
-            // The English and Chinese versions place the arguments in the same order: lord, count,
-            // village, prosperity. Callers must pass them in that order.
+            // Both versions take the arguments in the same order: lord, village, count, prosperity.
+            // Callers must pass them in that order.
             AddString(xml, root, "VillageFarming_Msg_AiRecruit", useEnglish
-                ? "Lord {0} recruited {1} soldier(s) in {2}: village prosperity +{3} (recruitment bonus)"
+                ? "Lord {0} recruited {2} soldier(s) in {1}: village prosperity +{3} (recruitment bonus)"
                 : "领主 {0} 在 {1} 招募了 {2} 名士兵，村庄繁荣度 +{3}（招兵奖励）");
             AddString(xml, root, "VillageFarming_Msg_AiRecruitRenown", useEnglish
                 ? "Lord {0} recruited in a village: clan renown +{1} (recruitment bonus)"

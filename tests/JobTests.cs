@@ -216,5 +216,13 @@ namespace VillageFarming.Tests
             Assert.Contains(Play.Option + "村庄建设（冷却中 15 天） (disabled)", _host.Run("set UseEnglish false"));
             Assert.Contains("完成后的冷却时间（天） = 15", _host.Run("set CooldownDays 15"));
         }
+
+        [Fact]
+        public void AiRecruitMessageNamesTheCountAndTheVillageInBothLanguages()
+        {
+            Assert.Contains("领主 Aldric 在 Hillfield 招募了 5 名士兵，村庄繁荣度 +5（招兵奖励）", _host.Run("recruit hillfield 5"));
+            _host.Run("set UseEnglish true");
+            Assert.Contains("Lord Aldric recruited 5 soldier(s) in Hillfield: village prosperity +5 (recruitment bonus)", _host.Run("recruit hillfield 5"));
+        }
     }
 }
