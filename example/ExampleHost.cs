@@ -271,7 +271,7 @@ namespace VillageFarming.Example
             {
                 value = Convert.ChangeType(text, property.PropertyType, CultureInfo.InvariantCulture);
             }
-            catch (FormatException)
+            catch (Exception e) when (e is FormatException || e is OverflowException)
             {
                 Console.WriteLine("Not a value for " + property.Name + ": " + text);
                 return;
