@@ -278,10 +278,9 @@ namespace VillageFarming.Example
             }
 
             SettingPropertyAttribute attribute = property.GetCustomAttribute<SettingPropertyAttribute>();
-            dynamic range = attribute;
-            if (property.PropertyType != typeof(bool) && (Convert.ToDouble(value) < range.MinValue || Convert.ToDouble(value) > range.MaxValue))
+            if (Convert.ToDouble(value) < attribute.MinValue || Convert.ToDouble(value) > attribute.MaxValue)
             {
-                Console.WriteLine(property.Name + " takes " + range.MinValue + " to " + range.MaxValue + ".");
+                Console.WriteLine(property.Name + " takes " + attribute.MinValue + " to " + attribute.MaxValue + ".");
                 return;
             }
 

@@ -15,15 +15,21 @@ namespace MCM.Abstractions.Attributes
         public string GroupName { get; }
     }
 
-    /// <summary>What every setting on the page has: its label ("{=id}text") and its place.</summary>
+    /// <summary>What every setting on the page has: its label ("{=id}text"), its slider's range and its place.</summary>
     public abstract class SettingPropertyAttribute : Attribute
     {
-        protected SettingPropertyAttribute(string displayName)
+        protected SettingPropertyAttribute(string displayName, double minValue, double maxValue)
         {
             DisplayName = displayName;
+            MinValue = minValue;
+            MaxValue = maxValue;
         }
 
         public string DisplayName { get; }
+
+        public double MinValue { get; }
+
+        public double MaxValue { get; }
 
         public int Order { get; set; }
     }
@@ -35,37 +41,25 @@ namespace MCM.Abstractions.Attributes.v2
     public sealed class SettingPropertyIntegerAttribute : SettingPropertyAttribute
     {
         public SettingPropertyIntegerAttribute(string displayName, int minValue, int maxValue, string valueFormat)
-            : base(displayName)
+            : base(displayName, minValue, maxValue)
         {
-            MinValue = minValue;
-            MaxValue = maxValue;
         }
-
-        public int MinValue { get; }
-
-        public int MaxValue { get; }
     }
 
     [AttributeUsage(AttributeTargets.Property)]
     public sealed class SettingPropertyFloatingIntegerAttribute : SettingPropertyAttribute
     {
         public SettingPropertyFloatingIntegerAttribute(string displayName, float minValue, float maxValue, string valueFormat)
-            : base(displayName)
+            : base(displayName, minValue, maxValue)
         {
-            MinValue = minValue;
-            MaxValue = maxValue;
         }
-
-        public float MinValue { get; }
-
-        public float MaxValue { get; }
     }
 
     [AttributeUsage(AttributeTargets.Property)]
     public sealed class SettingPropertyBoolAttribute : SettingPropertyAttribute
     {
         public SettingPropertyBoolAttribute(string displayName)
-            : base(displayName)
+            : base(displayName, 0, 1)
         {
         }
     }
