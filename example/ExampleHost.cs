@@ -231,7 +231,8 @@ namespace VillageFarming.Example
             }
         }
 
-        /// <summary>Each hour: the clock moves on, the hourly tick fires, and an active wait menu ticks and finishes at progress 1.</summary>
+        /// <summary>Each hour: the clock moves on, the hourly tick fires, and an active wait menu ticks and finishes once its
+        /// target hours have passed; the mod adds float fractions of an hour, so progress may fall just short of 1.</summary>
         private static void Wait(int hours)
         {
             for (int i = 0; i < hours; i++)
@@ -243,7 +244,7 @@ namespace VillageFarming.Example
                 {
                     var args = new MenuCallbackArgs(Campaign.Current.CurrentMenuContext);
                     menu.OnTick?.Invoke(args, CampaignTime.Hours(1));
-                    if (menu.Progress >= 1f)
+                    if (menu.Progress >= 0.999f)
                     {
                         menu.OnConsequence?.Invoke(args);
                     }

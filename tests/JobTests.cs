@@ -187,17 +187,17 @@ namespace VillageFarming.Tests
         public void SettingsChangeWhatTheyName()
         {
             _host.Run("set CooldownDays 0");
-            _host.Run("set FarmingHours 2");
+            _host.Run("set FarmingHours 12");
             _host.Run("set TroopsPerHearth 10");
             _host.Run("set EnableLandlord false");
             _host.Run("enter riverside");
             string confirm = _host.Run("choose village_farming_start");
-            Assert.Contains("预计耗时 2 小时", confirm);
+            Assert.Contains("预计耗时 12 小时", confirm);
             Assert.Contains("村庄繁荣度 +11（", confirm);
             Assert.Contains("完成后无冷却\n\n", confirm);
 
-            Assert.Contains("progress 0.00 of 2 hour(s)", _host.Run("choose village_farming_yes"));
-            Assert.Contains(Play.Option + "村庄建设\n", _host.Run("wait 2"));
+            Assert.Contains("progress 0.00 of 12 hour(s)", _host.Run("choose village_farming_yes"));
+            Assert.Contains(Play.Option + "村庄建设\n", _host.Run("wait 12"));
             Assert.Equal(211f, _host.PlayerVillage.Village.Hearth);
             Assert.Contains("TroopsPerHearth takes 1 to 200.", _host.Run("set TroopsPerHearth 0"));
         }
