@@ -197,6 +197,10 @@ namespace VillageFarming.Example
                 case "status":
                     PrintStatus();
                     break;
+                case "recruit" when args.Length == 2 && FindVillage(args[0]) != null:
+                case "wait" when args.Length == 1:
+                    Console.WriteLine("Not a whole number above 0: " + args.Last());
+                    break;
                 case "enter":
                 case "recruit":
                     Console.WriteLine("Unknown village; the villages are: " + string.Join(", ", Settlement.All.Select(s => s.StringId)));
