@@ -38,7 +38,7 @@ namespace TaleWorlds.CampaignSystem.GameMenus
 
         public OnInitDelegate OnInit { get; }
 
-        /// <summary>A wait menu's consequence, run when its progress reaches 1.</summary>
+        /// <summary>A wait menu's consequence, run by the host once the wait's target hours have passed.</summary>
         public GameMenuOption.OnConsequenceDelegate OnConsequence { get; }
 
         public OnTickDelegate OnTick { get; }
