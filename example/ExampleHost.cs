@@ -283,7 +283,8 @@ namespace VillageFarming.Example
             }
 
             SettingPropertyAttribute attribute = property.GetCustomAttribute<SettingPropertyAttribute>();
-            if (Convert.ToDouble(value) < attribute.MinValue || Convert.ToDouble(value) > attribute.MaxValue)
+            double number = Convert.ToDouble(value);
+            if (number < attribute.MinValue || number > attribute.MaxValue)
             {
                 Console.WriteLine(property.Name + " takes " + attribute.MinValue + " to " + attribute.MaxValue + ".");
                 return;
