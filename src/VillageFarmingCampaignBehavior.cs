@@ -892,10 +892,10 @@ namespace VillageFarming
                     TroopRoster roster = MobileParty.MainParty.MemberRoster;
                     // Counts healthy regulars only. Heroes are excluded, and the call below wounds
                     // non-hero troops only.
-                    int nonHeroWounded = roster.TotalRegulars - roster.TotalWoundedRegulars;
+                    int healthyRegulars = roster.TotalRegulars - roster.TotalWoundedRegulars;
                     // The wounded count is capped at the healthy regulars, so it can never go
                     // above the troops available.
-                    int woundedCount = Math.Min(CalculateWoundedCount((int)_farmingGain, nonHeroWounded), Math.Max(0, nonHeroWounded));
+                    int woundedCount = Math.Min(CalculateWoundedCount((int)_farmingGain, healthyRegulars), Math.Max(0, healthyRegulars));
                     if (woundedCount > 0)
                     {
                         roster.WoundNumberOfNonHeroTroopsRandomly(woundedCount);
@@ -1265,8 +1265,8 @@ namespace VillageFarming
             TroopRoster roster = MobileParty.MainParty.MemberRoster;
             // Healthy heroes are subtracted from the healthy total, leaving only healthy regular
             // troops.
-            int totalSoldiers = roster.TotalHeroes - roster.TotalWoundedHeroes;
-            int healthySoldiers = roster.TotalHealthyCount - Math.Max(0, totalSoldiers);
+            int healthyHeroes = roster.TotalHeroes - roster.TotalWoundedHeroes;
+            int healthySoldiers = roster.TotalHealthyCount - Math.Max(0, healthyHeroes);
 
             return Math.Max(0, healthySoldiers);
         }
