@@ -1229,8 +1229,8 @@ namespace VillageFarming
                 // this village.
                 if (hero.CurrentSettlement == null || hero.CurrentSettlement != settlement)
                 {
-                    Settlement targetRest = hero.HomeSettlement != null ? hero.HomeSettlement : settlement;
-                    EnterSettlementAction.ApplyForCharacterOnly(hero, targetRest);
+                    Settlement targetSettlement = hero.HomeSettlement != null ? hero.HomeSettlement : settlement;
+                    EnterSettlementAction.ApplyForCharacterOnly(hero, targetSettlement);
                 }
 
                 hero.SetHasMet();
