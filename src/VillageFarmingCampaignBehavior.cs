@@ -1299,20 +1299,17 @@ namespace VillageFarming
 
         private int CalculateRelation(int gain)
         {
-            float rel = gain * GetSettings().RelationMultiplier;
-            return Math.Max(0, (int)Math.Floor(rel));
+            return Math.Max(0, gain * GetSettings().RelationMultiplier);
         }
 
         private int CalculateSkillXp(int gain)
         {
-            float xp = gain * GetSettings().SkillXpMultiplier;
-            return Math.Max(0, (int)Math.Floor(xp));
+            return Math.Max(0, gain * GetSettings().SkillXpMultiplier);
         }
 
         private int CalculateTroopXp(int gain)
         {
-            float xp = gain * GetSettings().TroopXpMultiplier;
-            return Math.Max(0, (int)Math.Floor(xp));
+            return Math.Max(0, gain * GetSettings().TroopXpMultiplier);
         }
 
         private float CalculateWoundPercent(int gain)
